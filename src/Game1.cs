@@ -165,6 +165,7 @@ namespace SimpleTouchPhone1
             // Centred horizontally: half the back-buffer width minus half the 300-pixel ad width.
             bannerAd = adGameComponent.CreateAd("Image300_50",
                 new Rectangle(graphics.PreferredBackBufferWidth / 2 - 150, 0, 300, 50));
+            bannerAd.ErrorOccurred += bannerAd_ErrorOccurred;
 
 
             // The map's pixels are copied once so the car's surface can be sampled on the CPU each
