@@ -1142,15 +1142,12 @@ namespace SimpleTouchPhone1
                     {
                         timer = (float)((Environment.TickCount - checkpointTimes[0]) / 1000f);
                         dectimer = (timer - (int)timer) * 10;
-                        // dectimer is in [0,10). Values above 9 are shown as 0 so rounding never
-                        // prints "10" as the tenths digit.
-                        if (dectimer > 9f) dectimer = 0f;
 
                         if (!playWaterSound)
                         {
                             fontPos.X = 23f;
                             fontPos.Y = 126;
-                            spriteBatch.DrawString(font1, Math.Round(timer, 0).ToString() + "." + Math.Round(dectimer, 0), fontPos, Color.Black);
+                            spriteBatch.DrawString(font1, ((int)timer).ToString() + "." + (int)dectimer, fontPos, Color.Black);
                             fontPos.X = 25f;
                             fontPos.Y = 150f;
                             spriteBatch.DrawString(font1, "sec", fontPos, Color.Black);

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.IsolatedStorage;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -28,6 +30,9 @@ namespace SimpleTouchPhone1.Tests
 
         public GameDriver()
         {
+            // Disposing a game shuts MonoGame's OpenAL down, and a new game does not start it again.
+            typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Audio.OpenALSoundController")
+                .GetMethod("EnsureInitialized", BindingFlags.Static | BindingFlags.Public).Invoke(null, null);
             Game.Components.Add(new MouseTouch(Game));
             Frame();
         }
@@ -50,6 +55,21 @@ namespace SimpleTouchPhone1.Tests
             Frame();
             Touch(TouchLocationState.Released, position);
             Frame();
+        }
+
+        /// <summary>Puts the car on a map point; the next frame's Draw tests it as a checkpoint.</summary>
+        public void Reach(Vector2 mapPoint)
+        {
+            Set("rotationOrigin", mapPoint);
+            Frame();
+        }
+
+        /// <summary>Passes the start line, the seven checkpoints in order and the finish.</summary>
+        public void RaceToFinish()
+        {
+            Vector2[] checkpoints = Get<Vector2[]>("checkpoints");
+            for (int i = 0; i < checkpoints.Length; i++) Reach(checkpoints[i]);
+            Assert.Equal(3, State);
         }
 
         public void StartRace()
@@ -77,6 +97,50 @@ namespace SimpleTouchPhone1.Tests
         {
             HoldKeys();
             Game.Dispose();
+        }
+    }
+
+    /// <summary>The best-times file in isolated storage, put back as it was on Dispose.</summary>
+    public sealed class SaveFile : IDisposable
+    {
+        private const string Name = "CheckpointRacingHiScores";
+        private readonly IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication();
+        private readonly byte[] before;
+
+        public SaveFile()
+        {
+            if (storage.FileExists(Name))
+            {
+                using (IsolatedStorageFileStream stream = storage.OpenFile(Name, FileMode.Open))
+                using (MemoryStream copy = new MemoryStream())
+                {
+                    stream.CopyTo(copy);
+                    before = copy.ToArray();
+                }
+            }
+        }
+
+        public void Write(int[] times)
+        {
+            using (IsolatedStorageFileStream stream = storage.CreateFile(Name))
+            {
+                foreach (int t in times) stream.Write(BitConverter.GetBytes(t), 0, 4);
+            }
+        }
+
+        public void Delete()
+        {
+            if (storage.FileExists(Name)) storage.DeleteFile(Name);
+        }
+
+        public void Dispose()
+        {
+            Delete();
+            if (before != null)
+            {
+                using (IsolatedStorageFileStream stream = storage.CreateFile(Name)) stream.Write(before, 0, before.Length);
+            }
+            storage.Dispose();
         }
     }
 }
