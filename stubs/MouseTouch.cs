@@ -11,7 +11,7 @@ namespace SimpleTouchPhone1
 {
     public class MouseTouch : GameComponent
     {
-        private static readonly Action<int, TouchLocationState, Vector2> addEvent =
+        internal static readonly Action<int, TouchLocationState, Vector2> AddEvent =
             (Action<int, TouchLocationState, Vector2>)typeof(TouchPanel)
                 .GetMethod("AddEvent", BindingFlags.Static | BindingFlags.NonPublic, null,
                     new[] { typeof(int), typeof(TouchLocationState), typeof(Vector2) }, null)
@@ -29,8 +29,8 @@ namespace SimpleTouchPhone1
             Vector2 position = new Vector2(mouse.X, mouse.Y);
             bool down = mouse.LeftButton == ButtonState.Pressed;
 
-            if (down) addEvent(0, held ? TouchLocationState.Moved : TouchLocationState.Pressed, position);
-            else if (held) addEvent(0, TouchLocationState.Released, position);
+            if (down) AddEvent(0, held ? TouchLocationState.Moved : TouchLocationState.Pressed, position);
+            else if (held) AddEvent(0, TouchLocationState.Released, position);
             held = down;
         }
     }

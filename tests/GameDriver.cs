@@ -14,17 +14,13 @@ namespace SimpleTouchPhone1.Tests
 {
     /// <summary>
     /// The real Game1 joined as Program joins it, run one frame at a time. Touch reaches
-    /// TouchPanel through the same internal call the touch stand-in makes.
+    /// TouchPanel through the touch stand-in's own call.
     /// </summary>
     public sealed class GameDriver : IDisposable
     {
         public static readonly Vector2 GoKey = new Vector2(60, 55);
         public static readonly Vector2 Accelerator = new Vector2(730, 420);
         public static readonly Vector2 Brake = new Vector2(60, 420);
-
-        private static readonly MethodInfo addEvent = typeof(TouchPanel).GetMethod("AddEvent",
-            BindingFlags.Static | BindingFlags.NonPublic, null,
-            new[] { typeof(int), typeof(TouchLocationState), typeof(Vector2) }, null);
 
         public readonly Game1 Game = new Game1();
 
@@ -46,7 +42,7 @@ namespace SimpleTouchPhone1.Tests
 
         public void Touch(TouchLocationState state, Vector2 position)
         {
-            addEvent.Invoke(null, new object[] { 1, state, position });
+            MouseTouch.AddEvent(1, state, position);
         }
 
         public void Tap(Vector2 position)
