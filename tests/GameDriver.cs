@@ -87,7 +87,7 @@ namespace SimpleTouchPhone1.Tests
         public void Set(string field, object value) => Field(field).SetValue(Game, value);
 
         private static FieldInfo Field(string name) =>
-            typeof(Game1).GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic);
+            typeof(Game1).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
 
         public void Dispose()
         {
