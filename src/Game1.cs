@@ -404,10 +404,8 @@ namespace SimpleTouchPhone1
 
                 // The texture is sized at rect / keyScale because InRegion multiplies by keyScale,
                 // which gives back the rectangle's own width and height.
-                Texture2D t = new Texture2D(GraphicsDevice, (int)(r.Width / keyScale), (int)( r.Height / keyScale));
-
-
-                return InRegion(g, v, t);
+                using (Texture2D t = new Texture2D(GraphicsDevice, (int)(r.Width / keyScale), (int)( r.Height / keyScale)))
+                    return InRegion(g, v, t);
 
          }
 
@@ -1562,7 +1560,7 @@ namespace SimpleTouchPhone1
         private void saveHighScore()
         {
             // Obtain the isolated store for this application.
-            IsolatedStorageFile savegameStorage = IsolatedStorageFile.GetUserStoreForApplication();
+            using (IsolatedStorageFile savegameStorage = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 using (IsolatedStorageFileStream stream = savegameStorage.CreateFile(SAVEFILENAME))
                 {
