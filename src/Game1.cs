@@ -79,7 +79,7 @@ namespace SimpleTouchPhone1
                             // The file layout is one 4-byte BitConverter int per slot. Slot 0 is
                             // the best total and slots 1..8 are the best split ending at that
                             // checkpoint.
-                            int bytecount = stream.Read(loadbuffer, 0, 4 * (checkpointCount+1));
+                            stream.Read(loadbuffer, 0, 4 * (checkpointCount+1));
 
                             for (int i = 0; i < checkpointCount; i++)
                             {
@@ -258,7 +258,7 @@ namespace SimpleTouchPhone1
             for (int j = 0; j < smokeSpokes; j++)
             {
                 // Spoke angles run from 0 to 5.7 radians (6 * 19/20) in steps of 0.3.
-                smokeRotation[j] = 6*( (float)j / (float)smokeSpokes );
+                smokeRotation[j] = 6*( (float)j / smokeSpokes );
                 resetSpoke(j);
             }
 
@@ -376,9 +376,8 @@ namespace SimpleTouchPhone1
             {
                 
                 GestureSample g = TouchPanel.ReadGesture();
-                GestureType gestureType = g.GestureType;
 
-                switch (gestureType)
+                switch (g.GestureType)
                 {
                     case GestureType.Tap:
                         if (InRegion(g.Position, pos, tex))
@@ -421,9 +420,8 @@ namespace SimpleTouchPhone1
             {
                 
                 GestureSample po = TouchPanel.ReadGesture();
-                GestureType gestureType = po.GestureType;
 
-                switch (gestureType)
+                switch (po.GestureType)
                 {
                     case GestureType.Tap:
                         if ( inRectRegion(po.Position, resetButtonPos))
@@ -454,17 +452,14 @@ namespace SimpleTouchPhone1
 
         private void emptyTouchQueue()
         {
-             TouchCollection touches;
-             GestureSample p;
-
             // Polls touch state and drains gestures several times so gestures from the current
             // touch are flushed.
             for (int i = 0; i < 10; i++)
             {
-                     touches = TouchPanel.GetState();
+                    TouchPanel.GetState();
                     while (TouchPanel.IsGestureAvailable)
                     {
-                        p = TouchPanel.ReadGesture();
+                        TouchPanel.ReadGesture();
                     }
             }
         }
@@ -617,15 +612,15 @@ namespace SimpleTouchPhone1
                     if (state != 4)
                     {
                         acceleration = Accelerometer.GetState().Acceleration;
-                        accelerationY = (float)acceleration.Y;
+                        accelerationY = acceleration.Y;
                         
                         
                         // Turn rate is y + |y|*y, linear plus a signed square, so small tilts turn
                         // gently. Example: y = 0.5 gives (0.5 + 0.25) * 0.054 = 0.0405 rad per
                         // frame.
-                        speedthing = ((float)(accelerationY + Math.Abs(accelerationY) * accelerationY)) * 0.045f * 1.2f;
+                        speedthing = (accelerationY + Math.Abs(accelerationY) * accelerationY) * 0.045f * 1.2f;
 
-                        float newtireSound = (float)Math.Abs(accelerationY * accelerationY * 0.3f);
+                        float newtireSound = Math.Abs(accelerationY * accelerationY * 0.3f);
 
 
                         newtireSound = 0;
@@ -687,8 +682,8 @@ namespace SimpleTouchPhone1
                         // The map-space point moves along the heading given by mapRotation.
                         // Because the map is drawn around this point, this scrolls the map under
                         // the fixed car.
-                        rotationOrigin.X -= carspeed * (float)(Math.Sin((double)mapRotation));
-                        rotationOrigin.Y -= carspeed * (float)(Math.Cos((double)mapRotation));
+                        rotationOrigin.X -= carspeed * (float)Math.Sin(mapRotation);
+                        rotationOrigin.Y -= carspeed * (float)Math.Cos(mapRotation);
                     }
 
                     // Boundary check
@@ -846,12 +841,12 @@ namespace SimpleTouchPhone1
 
         private float myCos(float f)
         {
-             return (float)(Math.Cos( (double)f ) );
+             return (float)Math.Cos(f);
         }
 
         private float mySin(float f)
         {
-            return (float)(Math.Sin( (double)f ));
+            return (float)Math.Sin(f);
         }
 
         /// <summary>
@@ -866,15 +861,12 @@ namespace SimpleTouchPhone1
                 flagSize.X = flag.Width / 2f;
                 flagSize.Y = flag.Height / 2f;
 
-                float flagRotation = 0.0f;
-
                 Vector2 ringSize = new Vector2();
                 ringSize.X = ring.Width / 2f;
                 ringSize.Y = ring.Height / 2f;
 
                         int i = checkpointsHit;
 
-                        flagRotation = mapRotation - checkpointAngles[i];
                         // Same rotate-then-scale transform SpriteBatch applies to the map about
                         // rotationOrigin, which gives the flag's screen position. flagPos is also
                         // the arrow's target.
@@ -907,9 +899,9 @@ namespace SimpleTouchPhone1
         {
             smokePosition[i] = 0f;
             // Length is 75 to 135 px (150 * 0.5..0.9); scale is 0.3 to 0.5.
-            smokeLength[i] = smokeRadius * (0.5f + (float)(r.Next(5) / 10.0f));
+            smokeLength[i] = smokeRadius * (0.5f + r.Next(5) / 10.0f);
             smokeSpin[i] = 0.0f;
-            smokeScale[i] = 0.3f + (float)(r.Next(3) / 10.0f);
+            smokeScale[i] = 0.3f + r.Next(3) / 10.0f;
         }
 
         private void drawSmoke()
@@ -942,12 +934,10 @@ namespace SimpleTouchPhone1
                                     smokeScale[i] += 0.008f;
                                     smokeSpin[i] += 0.2f;
 
-                                    int b = 0;
-                                    
-                                    smokecolor.B = (byte)b;
-                                    smokecolor.G = (byte)b;
-                                    smokecolor.R = (byte)b;
-                                    smokecolor.A = (byte)b;
+                                    smokecolor.B = 0;
+                                    smokecolor.G = 0;
+                                    smokecolor.R = 0;
+                                    smokecolor.A = 0;
 
                                     // Fade is by squared progress past the inner radius. Example:
                                     // at 80% of the way out, whitestuff = 0.64 and the colour is
@@ -1138,7 +1128,7 @@ namespace SimpleTouchPhone1
 
                     if (checkpointTimes[0] != 0)
                     {
-                        timer = (float)((Environment.TickCount - checkpointTimes[0]) / 1000f);
+                        timer = (Environment.TickCount - checkpointTimes[0]) / 1000f;
                         dectimer = (timer - (int)timer) * 10;
 
                         if (!playWaterSound)
@@ -1156,10 +1146,6 @@ namespace SimpleTouchPhone1
 
                     fontPos.X = graphics.PreferredBackBufferWidth / 2 - 150;
                     fontPos.Y = 55f;
-
-                    Vector2 dimensions = new Vector2();
-                    dimensions.X = 320f;
-                    dimensions.Y = 200f;
 
                     // Checkpoint detection and timing run here in Draw, once per drawn frame.
                     chk = checkpoint();
@@ -1236,19 +1222,11 @@ namespace SimpleTouchPhone1
                     arrowSize.X = arrow.Width / 2f;
                     arrowSize.Y = arrow.Height / 2f;
 
-                    Vector2 carsize = new Vector2();
-                    carsize.X = racecar.Width / 2f;
-                    carsize.Y = racecar.Height / 2f;
-
-                    spinPos.Y = flagPos.Y;
-                    spinPos.X = flagPos.X;
-
-
                     float sx = carpos.Y + 10;
 
                     // Angle from the arrow to the next flag, with 1.5 rad added to the atan2
                     // result. The car's y + 10 is used as the arrow's y.
-                    float arrowRot = 1.5f + (float)Math.Atan2(spinPos.Y - sx, spinPos.X - arrowPos.X);
+                    float arrowRot = 1.5f + (float)Math.Atan2(flagPos.Y - sx, flagPos.X - arrowPos.X);
 
 
 
@@ -1265,7 +1243,6 @@ namespace SimpleTouchPhone1
                     bool newhigh = false;
                     // Total race time in ms, measured from the start line to the finish.
                     int total_int = checkpointTimes[checkpointCount - 1] - checkpointTimes[0];
-                    float total_float = (float)total_int / 1000f;
                     // Runs every frame of state 3. After the first frame the stored bests equal
                     // this race's times, so later frames find nothing newer and skip saving.
                     if (highScore == 0 || total_int < highScore)
@@ -1721,7 +1698,6 @@ namespace SimpleTouchPhone1
 
         private Vector2 flagPos = new Vector2();
         private Vector2 arrowPos = new Vector2();
-        private Vector2 spinPos = new Vector2();
 
 
         private static int smokeSpokes = 20;
