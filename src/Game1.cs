@@ -190,7 +190,7 @@ namespace SimpleTouchPhone1
             playEndSound = false;
             playWaterSound = false;
             checkpointsHit = 0;
-            r = new Random();
+            random = new Random();
 
             // rotationOrigin is the map-space point under the car. The map is drawn rotated and
             // scaled about it at mapPos, which keeps the car fixed on screen while the map moves.
@@ -238,7 +238,7 @@ namespace SimpleTouchPhone1
             flagPos.X = 400;
             flagPos.Y = 240;
             
-            // 195 is one of the values pixelOffRoad treats as road and not one pixelBoom treats as
+            // 195 is one of the values pixelOffRoad treats as road and not one pixelWater treats as
             // water, so the race starts with neither test firing.
             for (int j = 0; j < pixelOffRoadCount; j++) pixelOffRoadTracker[j] = 195;
 
@@ -375,12 +375,12 @@ namespace SimpleTouchPhone1
             while (TouchPanel.IsGestureAvailable)
             {
                 
-                GestureSample g = TouchPanel.ReadGesture();
+                GestureSample gesture = TouchPanel.ReadGesture();
 
-                switch (g.GestureType)
+                switch (gesture.GestureType)
                 {
                     case GestureType.Tap:
-                        if (InRegion(g.Position, pos, tex))
+                        if (InRegion(gesture.Position, pos, tex))
                         {
                             // Drains the remaining gestures so the same touch is not handled again
                             // this frame or the next by another control.
@@ -394,17 +394,17 @@ namespace SimpleTouchPhone1
             return false;
         }
 
-        private bool inRectRegion(Vector2 g, Rectangle r)
+        private bool inRectRegion(Vector2 position, Rectangle rect)
         {
             
-                Vector2 v = new Vector2();
-                                    v.X = r.X;
-                                    v.Y = r.Y;
+                Vector2 corner = new Vector2();
+                                    corner.X = rect.X;
+                                    corner.Y = rect.Y;
 
                 // The texture is sized at rect / keyScale because InRegion multiplies by keyScale,
                 // which gives back the rectangle's own width and height.
-                using (Texture2D t = new Texture2D(GraphicsDevice, (int)(r.Width / keyScale), (int)( r.Height / keyScale)))
-                    return InRegion(g, v, t);
+                using (Texture2D probe = new Texture2D(GraphicsDevice, (int)(rect.Width / keyScale), (int)( rect.Height / keyScale)))
+                    return InRegion(position, corner, probe);
 
          }
 
@@ -419,23 +419,23 @@ namespace SimpleTouchPhone1
             while (TouchPanel.IsGestureAvailable)
             {
                 
-                GestureSample po = TouchPanel.ReadGesture();
+                GestureSample gesture = TouchPanel.ReadGesture();
 
-                switch (po.GestureType)
+                switch (gesture.GestureType)
                 {
                     case GestureType.Tap:
-                        if ( inRectRegion(po.Position, resetButtonPos))
+                        if ( inRectRegion(gesture.Position, resetButtonPos))
                         {
                             emptyTouchQueue();
                             return 1;
                         }
 
-                        if (inRectRegion(po.Position, sfxButtonPos))
+                        if (inRectRegion(gesture.Position, sfxButtonPos))
                         {
                             emptyTouchQueue();
                             return 2;
                         }
-                        if (inRectRegion(po.Position, resumeButtonPos))
+                        if (inRectRegion(gesture.Position, resumeButtonPos))
                         {
                             emptyTouchQueue();
                             return 3;
@@ -466,8 +466,8 @@ namespace SimpleTouchPhone1
 
         protected override void Update(GameTime gameTime)
         {
-            float speedthing = 0f;
-            int chk;
+            float turnRate = 0f;
+            int pauseButton;
 
            
             /*
@@ -499,9 +499,9 @@ namespace SimpleTouchPhone1
                 mapScale = mapScale * 1.02f;
                 // Per-frame downward slide of the car during the zoom. Example with a 480-pixel
                 // back buffer: 0.25*480/6/(6*2.04) ≈ 1.63 px per frame.
-                float xx = 0.25f * graphics.PreferredBackBufferHeight / correctScale / (correctScale * 2.04f);
+                float slidePerFrame = 0.25f * graphics.PreferredBackBufferHeight / correctScale / (correctScale * 2.04f);
 
-                carpos.Y = carpos.Y + xx;
+                carpos.Y = carpos.Y + slidePerFrame;
                 mapPos.Y = carpos.Y;
 
                 // At 2% growth per frame, scale goes from 1 to 6 in about 91 frames (ln 6 / ln
@@ -514,9 +514,9 @@ namespace SimpleTouchPhone1
             }
             else if (state == 4)
             {
-                chk = pauseTapState();
+                pauseButton = pauseTapState();
                 
-                if (chk == 3) 
+                if (pauseButton == 3) 
                     {
                         if (playSoundEffects) tap.Play();
                     state = 2;
@@ -531,7 +531,7 @@ namespace SimpleTouchPhone1
                 
                 
                 
-                if (chk == 1) 
+                if (pauseButton == 1) 
                     {
                         if (playSoundEffects) tap.Play();
     
@@ -544,7 +544,7 @@ namespace SimpleTouchPhone1
                     
                    
                    
-                if (chk == 2) 
+                if (pauseButton == 2) 
                 { 
                     // The tap sound plays before the toggle, so it is heard when turning sound off
                     // too.
@@ -565,7 +565,7 @@ namespace SimpleTouchPhone1
 
                 // In the water the car no longer moves, the splash plays once, and the dirt loop
                 // fades by 40% per frame. Tapping the key restarts at the title.
-                if (pixelBoom())
+                if (pixelWater())
                 {
                     if (!playWaterSound)
                     {
@@ -618,22 +618,22 @@ namespace SimpleTouchPhone1
                         // Turn rate is y + |y|*y, linear plus a signed square, so small tilts turn
                         // gently. Example: y = 0.5 gives (0.5 + 0.25) * 0.054 = 0.0405 rad per
                         // frame.
-                        speedthing = (accelerationY + Math.Abs(accelerationY) * accelerationY) * 0.045f * 1.2f;
+                        turnRate = (accelerationY + Math.Abs(accelerationY) * accelerationY) * 0.045f * 1.2f;
 
-                        float newtireSound = Math.Abs(accelerationY * accelerationY * 0.3f);
+                        float tireVolume = Math.Abs(accelerationY * accelerationY * 0.3f);
 
 
-                        newtireSound = 0;
-                        if (newtireSound < 0f) newtireSound = 0f;
-                        if (newtireSound > 0.2f) newtireSound = 0.2f;
-                        if (!playSoundEffects) newtireSound = 0;
+                        tireVolume = 0;
+                        if (tireVolume < 0f) tireVolume = 0f;
+                        if (tireVolume > 0.2f) tireVolume = 0.2f;
+                        if (!playSoundEffects) tireVolume = 0;
 
                         
-                        tireSound.Volume = newtireSound;
+                        tireSound.Volume = tireVolume;
 
                         if (!playWaterSound)
                         {
-                            mapRotation += speedthing;
+                            mapRotation += turnRate;
                             // Visual lean of the car sprite; it decays by 20% per frame below.
                             carRotation += -1.0f * accelerationY * 0.07f * 2.0f;
                         }
@@ -642,7 +642,7 @@ namespace SimpleTouchPhone1
                         // updated history.
                         pixelArrayUpdate();
 
-                        if (pixelBoom()) carspeed = 0;
+                        if (pixelWater()) carspeed = 0;
 
                         if (pixelOffRoad())
                         {
@@ -761,7 +761,7 @@ namespace SimpleTouchPhone1
         /// Game over only when all tracked samples are water values (161, 162, 167, 168, 169 in the
         /// green channel), so a brief touch of water does not end the race.
         /// </summary>
-        private bool pixelBoom()
+        private bool pixelWater()
         {
             int i = 0;
             bool gameOver = false;
@@ -899,9 +899,9 @@ namespace SimpleTouchPhone1
         {
             smokePosition[i] = 0f;
             // Length is 75 to 135 px (150 * 0.5..0.9); scale is 0.3 to 0.5.
-            smokeLength[i] = smokeRadius * (0.5f + r.Next(5) / 10.0f);
+            smokeLength[i] = smokeRadius * (0.5f + random.Next(5) / 10.0f);
             smokeSpin[i] = 0.0f;
-            smokeScale[i] = 0.3f + r.Next(3) / 10.0f;
+            smokeScale[i] = 0.3f + random.Next(3) / 10.0f;
         }
 
         private void drawSmoke()
@@ -911,9 +911,9 @@ namespace SimpleTouchPhone1
                 {
 
                         int i;
-                        float whitestuff = 0.0f;
+                        float fadeProgress = 0.0f;
 
-                        byte whiteThroughness;
+                        byte smokeShade;
 
                         Vector2 smokeToPosition = new Vector2();
                         Vector2 smokeFromPosition = new Vector2();
@@ -940,20 +940,20 @@ namespace SimpleTouchPhone1
                                     smokecolor.A = 0;
 
                                     // Fade is by squared progress past the inner radius. Example:
-                                    // at 80% of the way out, whitestuff = 0.64 and the colour is
+                                    // at 80% of the way out, fadeProgress = 0.64 and the colour is
                                     // 91.
-                                    whitestuff = (smokePosition[i] - smokeInnerRadius) / (smokeLength[i] - smokeInnerRadius);
-                                    whitestuff *= whitestuff;
-                                    whiteThroughness = (byte)(255f - (255f * whitestuff));
+                                    fadeProgress = (smokePosition[i] - smokeInnerRadius) / (smokeLength[i] - smokeInnerRadius);
+                                    fadeProgress *= fadeProgress;
+                                    smokeShade = (byte)(255f - (255f * fadeProgress));
                                     
                                     // The ends of the range keep the fully transparent colour set
                                     // just above.
-                                    if (whiteThroughness > 0 && whiteThroughness < 255)
+                                    if (smokeShade > 0 && smokeShade < 255)
                                     {
-                                        smokecolor.B = whiteThroughness;
-                                        smokecolor.G = whiteThroughness;
-                                        smokecolor.R = whiteThroughness;
-                                        smokecolor.A = whiteThroughness;
+                                        smokecolor.B = smokeShade;
+                                        smokecolor.G = smokeShade;
+                                        smokecolor.R = smokeShade;
+                                        smokecolor.A = smokeShade;
                                     }
 
                                     smokeToPosition.X = carpos.X + smokePosition[i] * (float)Math.Cos(smokeRotation[i]);
@@ -1009,7 +1009,7 @@ namespace SimpleTouchPhone1
         {
             float timer;
             float dectimer;
-            int chk=0;
+            int reachedCheckpoint=0;
 
             Color backgroundcolor = new Color();
             backgroundcolor.R = 70;
@@ -1034,7 +1034,7 @@ namespace SimpleTouchPhone1
 
             Color mycolor;
 
-            if (state == 2 && !pixelBoom()) mycolor = Color.White; else mycolor = disabled;
+            if (state == 2 && !pixelWater()) mycolor = Color.White; else mycolor = disabled;
 
             
             if (state == 4 || state == 1)
@@ -1148,17 +1148,17 @@ namespace SimpleTouchPhone1
                     fontPos.Y = 55f;
 
                     // Checkpoint detection and timing run here in Draw, once per drawn frame.
-                    chk = checkpoint();
-                    if (chk == 0 && checkpointsHit == 1)
+                    reachedCheckpoint = checkpoint();
+                    if (reachedCheckpoint == 0 && checkpointsHit == 1)
                     {
                         
-                        drawTimerShadowString1("GO GO GO!!!");
+                        showTimerText1("GO GO GO!!!");
                     }
-                    else if (chk > 0 && chk != checkpointCount - 1)
+                    else if (reachedCheckpoint > 0 && reachedCheckpoint != checkpointCount - 1)
                     {
                         // The two end indices are the start and the finish, so this shows e.g.
                         // "CHECKPOINT 3 of 7".
-                        drawTimerShadowString1("CHECKPOINT " + chk.ToString() + " of " + (checkpointCount-2).ToString());
+                        showTimerText1("CHECKPOINT " + reachedCheckpoint.ToString() + " of " + (checkpointCount-2).ToString());
 
 
                         if (checkpointsHit > 1)
@@ -1168,13 +1168,13 @@ namespace SimpleTouchPhone1
                             // shows this.
                             if (checkpointTimes[checkpointsHit - 1] - checkpointTimes[checkpointsHit - 2] < highScores[checkpointsHit-1] && highScore != 0)
                             {
-                                drawTimerShadowString2("NEW BEST");
+                                showTimerText2("NEW BEST");
                             }
                         
                         }
                         
                     }
-                    else if (pixelBoom())
+                    else if (pixelWater())
                     {
                         fontPos.X = graphics.PreferredBackBufferWidth / 2 - 200;
                         fontPos.Y = 75f;
@@ -1222,15 +1222,15 @@ namespace SimpleTouchPhone1
                     arrowSize.X = arrow.Width / 2f;
                     arrowSize.Y = arrow.Height / 2f;
 
-                    float sx = carpos.Y + 10;
+                    float arrowY = carpos.Y + 10;
 
                     // Angle from the arrow to the next flag, with 1.5 rad added to the atan2
                     // result. The car's y + 10 is used as the arrow's y.
-                    float arrowRot = 1.5f + (float)Math.Atan2(flagPos.Y - sx, flagPos.X - arrowPos.X);
+                    float arrowRot = 1.5f + (float)Math.Atan2(flagPos.Y - arrowY, flagPos.X - arrowPos.X);
 
 
 
-                    if (!pixelBoom()) spriteBatch.Draw(arrow, arrowPos, null, Color.White, arrowRot, arrowSize, 0.8f, SpriteEffects.None, 0f);
+                    if (!pixelWater()) spriteBatch.Draw(arrow, arrowPos, null, Color.White, arrowRot, arrowSize, 0.8f, SpriteEffects.None, 0f);
 
 
                     // End arrow
@@ -1271,7 +1271,7 @@ namespace SimpleTouchPhone1
                     dirtSound.Volume = 0f;
                     tireSound.Volume = 0f;
 
-                    Vector2 buttonFont = new Vector2();
+                    Vector2 buttonTextPos = new Vector2();
 
                     // The pause buttons are laid out here, and pauseTapState reads these
                     // rectangles for hit testing. Each is the key texture scaled by keyScale,
@@ -1308,27 +1308,27 @@ namespace SimpleTouchPhone1
 
 
 
-                    buttonFont.X = resetButtonPos.X + resetButtonPos.Width + 10;
-                    buttonFont.Y = 99f;
+                    buttonTextPos.X = resetButtonPos.X + resetButtonPos.Width + 10;
+                    buttonTextPos.Y = 99f;
 
-                    drawShadowString(font1, "Reset best scores", buttonFont, Color.Black, Color.White);
-                    buttonFont.Y = buttonFont.Y + ((key.Height * keyScale) + 15f);
-                    drawShadowString(font1, "Sound effects", buttonFont, Color.Black, Color.White);
-                    buttonFont.Y = buttonFont.Y + ((key.Height * keyScale) + 13f);
-                    drawShadowString(font1, "Resume", buttonFont, Color.Black, Color.White);
+                    drawShadowString(font1, "Reset best scores", buttonTextPos, Color.Black, Color.White);
+                    buttonTextPos.Y = buttonTextPos.Y + ((key.Height * keyScale) + 15f);
+                    drawShadowString(font1, "Sound effects", buttonTextPos, Color.Black, Color.White);
+                    buttonTextPos.Y = buttonTextPos.Y + ((key.Height * keyScale) + 13f);
+                    drawShadowString(font1, "Resume", buttonTextPos, Color.Black, Color.White);
 
                     if (didReset)
                     {
-                        buttonFont.X = 600f;
-                        buttonFont.Y = 100f;
-                        drawShadowString(font1, "DONE", buttonFont, Color.Black, Color.Aqua);
+                        buttonTextPos.X = 600f;
+                        buttonTextPos.Y = 100f;
+                        drawShadowString(font1, "DONE", buttonTextPos, Color.Black, Color.Aqua);
 
                     }
 
-                    buttonFont.X = 160f;
-                    buttonFont.Y = graphics.PreferredBackBufferHeight * 0.85f;
+                    buttonTextPos.X = 160f;
+                    buttonTextPos.Y = graphics.PreferredBackBufferHeight * 0.85f;
 
-                    spriteBatch.DrawString(font1, "(c) Sam Rivers - v " + versionString, buttonFont, Color.Black);
+                    spriteBatch.DrawString(font1, "(c) Sam Rivers - v " + versionString, buttonTextPos, Color.Black);
 
                 }
 
@@ -1373,13 +1373,13 @@ namespace SimpleTouchPhone1
 
         }
 
-        private void drawTimerShadowString1(string s)
+        private void showTimerText1(string s)
         {
             timerText1 = timerTextMax1;
             timerTextString1 = s;
         }
 
-        private void drawTimerShadowString2(string s)
+        private void showTimerText2(string s)
         {
             timerText2 = timerTextMax2;
             timerTextString2 = s;
@@ -1503,31 +1503,31 @@ namespace SimpleTouchPhone1
 
         private void drawCups(int total_int)
         {
-            Vector2 cup_spt = new Vector2();
-            cup_spt.X = graphics.PreferredBackBufferWidth - gold.Width - 80;
-            cup_spt.Y = 170f;
+            Vector2 cupPos = new Vector2();
+            cupPos.X = graphics.PreferredBackBufferWidth - gold.Width - 80;
+            cupPos.Y = 170f;
 
             // Cup thresholds in ms: under 50 s is gold, under 65 s silver, otherwise bronze.
             if (total_int < 50000)
             {
-                spriteBatch.Draw(gold, cup_spt, Color.White);
-                cup_spt.X += 20;
-                cup_spt.Y = 300f;
-                spriteBatch.DrawString(font1, "GOLD", cup_spt, Color.Black);
+                spriteBatch.Draw(gold, cupPos, Color.White);
+                cupPos.X += 20;
+                cupPos.Y = 300f;
+                spriteBatch.DrawString(font1, "GOLD", cupPos, Color.Black);
             }
             else if (total_int < 65000)
             {
-                spriteBatch.Draw(silver, cup_spt, Color.White);
-                cup_spt.X += 10;
-                cup_spt.Y = 300f;
-                spriteBatch.DrawString(font1, "SILVER", cup_spt, Color.Black);
+                spriteBatch.Draw(silver, cupPos, Color.White);
+                cupPos.X += 10;
+                cupPos.Y = 300f;
+                spriteBatch.DrawString(font1, "SILVER", cupPos, Color.Black);
             }
             else
             {
-                spriteBatch.Draw(bronze, cup_spt, Color.White);
-                cup_spt.X += 10;
-                cup_spt.Y = 300f;
-                spriteBatch.DrawString(font1, "BRONZE", cup_spt, Color.Black);
+                spriteBatch.Draw(bronze, cupPos, Color.White);
+                cupPos.X += 10;
+                cupPos.Y = 300f;
+                spriteBatch.DrawString(font1, "BRONZE", cupPos, Color.Black);
             }
 
 
@@ -1613,7 +1613,7 @@ namespace SimpleTouchPhone1
         SoundEffectInstance dirtSound;
         SoundEffectInstance tireSound;
 
-        private Random r;
+        private Random random;
 
         SpriteFont font1;
         SpriteFont font2;
